@@ -1,0 +1,8 @@
+namespace Eltavik
+{
+    struct Error
+    {
+        public int errno;
+        public string info;
+    }
+}
