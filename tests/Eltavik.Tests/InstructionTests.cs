@@ -204,37 +204,22 @@ namespace Eltavik.Tests
             }
         }
 
-        [Fact]
-        public void ProgramCostCentresSendsTheVisibleOnes()
+        [Theory]
+        [InlineData(3, "COSTCENTRE", "VL105001.rdy", "0000000042Lager           ")]
+        [InlineData(4, "PROJECT", "VL106001.rdy", "0000000042Bro             ")]
+        public void ProgramCostCentresAndProjectsSendsTheVisibleOnes(int instrnr, string table, string file, string record)
         {
             using (Form1 form = Start())
             {
                 Terminal();
-                Sql("insert into COSTCENTRE values (42, 420, 'Lager', 1)");
-                Sql("insert into COSTCENTRE values (43, 430, 'Skjult', 0)");
-                Instruction(1, 3);
+                Sql("insert into " + table + " values (42, 420, @p0, 1)", record.Substring(10).Trim());
+                Sql("insert into " + table + " values (43, 430, 'Skjult', 0)");
+                Instruction(1, instrnr);
                 RunInstructions(form);
-                string[] lines = File.ReadAllLines(TerminalFile("VL105001.rdy"));
-                Assert.Equal("0000000042Lager           ", lines.Last());
+                string[] lines = File.ReadAllLines(TerminalFile(file));
+                Assert.Equal(record, lines.Last());
                 Assert.Equal("001", lines[6]);
-                Assert.Equal(new[] { "3:0:" }, Log());
-            }
-        }
-
-        [Fact]
-        public void ProgramProjectsSendsTheVisibleOnes()
-        {
-            using (Form1 form = Start())
-            {
-                Terminal();
-                Sql("insert into PROJECT values (7, 70, 'Bro', 1)");
-                Sql("insert into PROJECT values (8, 80, 'Skjult', 0)");
-                Instruction(1, 4);
-                RunInstructions(form);
-                string[] lines = File.ReadAllLines(TerminalFile("VL106001.rdy"));
-                Assert.Equal("0000000007Bro             ", lines.Last());
-                Assert.Equal("001", lines[6]);
-                Assert.Equal(new[] { "4:0:" }, Log());
+                Assert.Equal(new[] { instrnr + ":0:" }, Log());
             }
         }
 
