@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 
@@ -21,11 +22,12 @@ namespace Eltavik
                                 String debuglevel)
         {
             StringBuilder sb = new StringBuilder();
-            sb.Append("SQLServer=" + Hostname + ";");
-            sb.Append("SQLPort=" + PortNr + ";");
-            sb.Append("SQLPath=" + SQLPath + ";");
-            sb.Append("SQLUser=" + SQLUser + ";");
-            sb.Append("SQLPassword=" + SQLPass + ";");
+            // A ';' inside a value is written twice, so that it doesn't end the pair.
+            sb.Append("SQLServer=" + Hostname.Replace(";", ";;") + ";");
+            sb.Append("SQLPort=" + PortNr.Replace(";", ";;") + ";");
+            sb.Append("SQLPath=" + SQLPath.Replace(";", ";;") + ";");
+            sb.Append("SQLUser=" + SQLUser.Replace(";", ";;") + ";");
+            sb.Append("SQLPassword=" + SQLPass.Replace(";", ";;") + ";");
             sb.Append("LANG=" + lang + ";");
             sb.Append("ID=" + id + ";");
             sb.Append("DEBUG=" + debuglevel + ";");
@@ -94,10 +96,10 @@ namespace Eltavik
 
                 if (st != null)
                 {
-                    splitter = new char[] { '=', ';' }; // Tokens.
+                    splitter = new char[] { ';' }; // Pairs.
 
-                    // Split string on tokens.
-                    words = st.Split(splitter);
+                    // Split string in pairs, ";;" being a ';' of the value, and each pair on its first '='.
+                    words = st.Replace(";;", "\0").Split(splitter).SelectMany(pair => pair.Replace('\0', ';').Split(new char[] { '=' }, 2)).ToArray();
                 }
 
                 for (int ix = 0; ix < (words.Length - 1); ix += 2)
@@ -148,10 +150,11 @@ namespace Eltavik
                                                  byte[] Key,
                                                  byte[] IV)
         {
+            FileStream fStream = null;
             try
             {
                 // Create or open the specified file. 
-                FileStream fStream = File.Open(FileName, System.IO.FileMode.OpenOrCreate);
+                fStream = File.Open(FileName, System.IO.FileMode.OpenOrCreate);
                 // Create a new DES crypto object.
                 DES des = DES.Create();
 
@@ -186,6 +189,11 @@ namespace Eltavik
             {
                 Console.WriteLine("A file error occurred: {0}", e.Message);
                 return null;
+            }
+            finally
+            {
+                // The file is closed also when decrypting fails.
+                if (fStream != null) fStream.Close();
             }
         }
     }

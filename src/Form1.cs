@@ -466,7 +466,7 @@ namespace Eltavik
                     {
                         cmbLang.SelectedIndex = idx;
                     }
-                    if (cmbLang.Items.Count > 0)
+                    else if (cmbLang.Items.Count > 0)
                     {
                         cmbLang.SelectedIndex = 0;
                     }

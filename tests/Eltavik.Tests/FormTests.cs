@@ -94,6 +94,13 @@ namespace Eltavik.Tests
                 Assert.Equal("Databaseopsætning", Field<GroupBox>(form, "groupBox1").Text);
                 Assert.Equal("Test forbindelse", Field<Button>(form, "btn_Test").Text);
                 Assert.Equal("Server: IP/DNS", Field<Label>(form, "label_hostname").Text);
+
+                SQL connected = form.sql;
+                form.sql = new FireBirdSql(form, "localhost", "ELTAVIK_TEST", "ELTAVIK", "wrong", 3050, false);
+                Click(form, "timer1_Tick");
+                form.sql = connected;
+                Assert.True((bool)Call(form, "Test_Connection", 0));
+                Assert.Equal(1, combo.SelectedIndex);
             }
         }
 
@@ -181,7 +188,7 @@ namespace Eltavik.Tests
         }
 
         [Fact]
-        public void RefusedSettingsFiles()
+        public void RefusedSettingsFilesAndSeparatorsInValues()
         {
             string file = Path.Combine(Folder, "missing.txt");
             string[] values = new string[8];
@@ -192,9 +199,10 @@ namespace Eltavik.Tests
             file = Path.Combine(Folder, "plain.txt");
             File.WriteAllText(file, "SQLServer=local;");
             Assert.False(load());
-            file = Path.Combine(Folder, "equals.txt");
-            crypt.Save_Setting(file, "localhost", "3050", "ELTAVIK_TEST", "ELTAVIK", "a=b", "1", "1", "1");
-            Assert.False(load());
+            file = Path.Combine(Folder, "separators.txt");
+            crypt.Save_Setting(file, "localhost", "3050", "C:\\data;1\\x=y.fdb", "ELTAVIK", ";a=b;;", "1", "1", "1");
+            Assert.True(load());
+            Assert.Equal(new[] { "C:\\data;1\\x=y.fdb", ";a=b;;", "1" }, new[] { values[2], values[4], values[7] });
         }
     }
 }
