@@ -90,8 +90,16 @@ namespace Eltavik
                 // The first resolved address is used.
                 if (Ip_adr == "000.000.000.000")
                 {
-                    IPHostEntry ih = Dns.GetHostEntry(DNSName);
-                    Ip_adr = ih.AddressList.GetValue(0).ToString();
+                    try
+                    {
+                        IPHostEntry ih = Dns.GetHostEntry(DNSName);
+                        Ip_adr = ih.AddressList.GetValue(0).ToString();
+                    }
+                    catch (Exception)
+                    {
+                        // A name that can't be resolved is a port that can't be opened
+                        return false;
+                    }
                 }
 
                 // Der skal korrigeres for ip adr med foranstillede nuller
@@ -380,6 +388,8 @@ namespace Eltavik
 
             
             
+            try
+            {
             while ((line = sr.ReadLine()) != null)
             {
                 // We have to Look at the timestamps
@@ -456,11 +466,16 @@ namespace Eltavik
                 
             
             }
+            }
+            finally
+            {
+                // Both files are closed also when a line throws; the collect file is then kept.
+                sr.Close();
+                sw.Close();
+            }
             // The temporary collect file is deleted after every line has been handled, even if
             // some punches failed. Those failures survive only as '*' lines in the daily file and
             // in the error table.
-            sr.Close();
-            sw.Close();
             File.Delete(TFull);
             return err;
         }
@@ -533,10 +548,9 @@ namespace Eltavik
 
                         evvalue = "99";
                         string typecode = endinfo.Substring(0, 2);
-                        typecode = typecode.TrimStart('0');
+                        typecode = typecode.TrimStart('0').PadLeft(1, '0');
 
-                        // The type code is spliced unquoted into the filter. "00" trims to an
-                        // empty string, which makes the filter expression invalid.
+                        // The type code is spliced unquoted into the filter; "00" is code 0.
                         DataRow[] Koder = InOutCodes.Select("FUNC=0 and CODE=" + typecode, "CODE ASC");
                         for (int i = 0; i < Koder.Length; i++)
                         {
@@ -591,7 +605,7 @@ namespace Eltavik
 
                         evvalue = "99";
                         string typecode = endinfo.Substring(0, 2);
-                        typecode = typecode.TrimStart('0');
+                        typecode = typecode.TrimStart('0').PadLeft(1, '0');
 
                         DataRow[] Koder = InOutCodes.Select("FUNC=1 and CODE=" + typecode, "CODE ASC");
                         for (int i = 0; i < Koder.Length; i++)
@@ -625,10 +639,10 @@ namespace Eltavik
                     {
                         etype = "20";
                         string CCCode = endinfo;
-                        CCCode = CCCode.TrimStart('0');
+                        CCCode = CCCode.TrimStart('0').PadLeft(1, '0');
                         evvalue = "0";
                         // The whole 10-character extra info is used as the IDNR key after zero
-                        // stripping. No match leaves "0", and the punch is rejected.
+                        // stripping (all zeros is key 0). No match leaves "0", and the punch is rejected.
                         DataRow[] Rws = CC.Select("IDNR = "+CCCode);
                         for (int i = 0; i < Rws.Length; i++)
                         {
@@ -649,7 +663,7 @@ namespace Eltavik
                     {
                         etype = "30";
                         string PrjCode = endinfo;
-                        PrjCode = PrjCode.TrimStart('0');
+                        PrjCode = PrjCode.TrimStart('0').PadLeft(1, '0');
                         evvalue = "0";
                         DataRow[] Rws = PRJ.Select("IDNR = " + PrjCode);
                         for (int i = 0; i < Rws.Length; i++)
@@ -1791,7 +1805,11 @@ namespace Eltavik
            string TermID =TS["IDREF"].ToString();
            
             // Open Port
-            this.OpenPort(TS);
+            if (!this.OpenPort(TS))
+            {
+                this.Insert_Log(TermID, EltavikId, 7, 4, "");
+                return false;
+            }
                    
            // Vi lukker for Terminalen
                 SynDLL.SynHalt(STID);
@@ -1838,7 +1856,7 @@ namespace Eltavik
                 SynDLL.SynRun(STID);
                 this.ClosePort();
                 // The log entry is error 0 when every template was sent, 11 with the missing count
-                // when some failed, and 10 when none were sent. The method always returns true.
+                // when some failed, and 10 when none were sent. It returns true once the port is open.
                 if (Success == DT.Rows.Count)
                 {
                     this.Insert_Log(TermID, EltavikId, 7, error1.errno, error1.info);

@@ -121,12 +121,15 @@ namespace Eltavik.Tests
                     Record(Group("298", "0830", "1"), Group("299", "0830", "1"), Group("233", "0830", "1")),
                     Record(Group("236", "0830", "1"), Group("204", "0830", "1", "0900000000"), Group("201", "2561", "1")),
                     Record(Group("201", "08x0", "1")),
+                    Record(Group("204", "0830", "1", "0000000000"), Group("203", "0830", "1", "0000000000"), Group("210", "0830", "1")),
+                    Record(Group("211", "0830", "1")),
                     "00000001320199" + Group("201", "0830", "1"));
 
                 Assert.Equal(new[] { "1/11", "1/12", "2/21", "2/22", "20/420", "21/0", "3/7", "30/70", "31/0", "4/42", "5/42", "6/7" }, Punches());
-                Assert.Equal(4L, Sql("select count(*) from PU_ERR").Rows[0][0]);
-                Assert.Equal(20, PhLines().Length);
-                Assert.Equal(4, PhLines().Count(l => l.StartsWith("*")));
+                Assert.Equal(8L, Sql("select count(*) from PU_ERR").Rows[0][0]);
+                Assert.Equal(24, PhLines().Length);
+                Assert.Equal(8, PhLines().Count(l => l.StartsWith("*")));
+                Assert.Equal(new[] { "0:3:" }, Log());
             }
         }
 
