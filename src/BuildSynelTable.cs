@@ -1021,13 +1021,19 @@ namespace Eltavik
                 string cardnumber = r["CARDNUMBER"].ToString();
 
                 if (cardnumber == "-1")
+                {
+                    dstab.Rows.Remove(r);
                     continue;
+                }
 
                 if (cardnumber.Length > 15)
+                {
+                    dstab.Rows.Remove(r);
                     continue;
+                }
 
                 // Card numbers are left-padded to 15 digits, which is the key length of the card
-                // tables. Longer numbers are skipped.
+                // tables. Longer numbers are removed from the table.
                 if (cardnumber.Length < 15)
                 {
                     r["CARDNUMBER"] = cardnumber.PadLeft(15, '0');
@@ -1036,6 +1042,12 @@ namespace Eltavik
                 if (t1 != OldEmplId)
                 {
                     OldEmplId = t1;
+                    // An employee without a name row gets no other employee's values
+                    FirstName = "";
+                    LastName = "";
+                    EmplId = "";
+                    Birthdate = "";
+                    Balance = "0";
 
                     cmd = SQL_strings.Synterm_Get_EmplName;
                     cmd = cmd.Replace("%1", OldEmplId);
@@ -1671,8 +1683,10 @@ namespace Eltavik
             SW.WriteLine("00");
             SW.WriteLine("02");            
 
-            foreach (DataRow r in onlyNotAbsence)
+            // The rows skipped from start (the lowest ids) are not written.
+            for (int i = start; i < onlyNotAbsence.Length; i++)
             {
+                DataRow r = onlyNotAbsence[i];
                 string id = r["IDNR"].ToString();
                 // Ids are right-aligned in ten digits. Example: "42" becomes "0000000042".
                 id = id.PadLeft(10, '0');
@@ -1726,8 +1740,10 @@ namespace Eltavik
             SW.WriteLine("00");
             SW.WriteLine("02");
 
-            foreach (DataRow r in onlyNotAbsence)
+            // The rows skipped from start (the lowest ids) are not written.
+            for (int i = start; i < onlyNotAbsence.Length; i++)
             {
+                DataRow r = onlyNotAbsence[i];
                 string id = r["IDNR"].ToString();
                 id = id.PadLeft(10, '0');
                 string name = r["PROJECT_NAME"].ToString();
@@ -1797,7 +1813,7 @@ namespace Eltavik
             if (H.NrOfRecordsInTable > 999)
             {
                 string s = nrofrecwrite.Substring(0, 2);
-                char c = Convert.ToChar(s);
+                char c = Convert.ToChar(Convert.ToInt32('0') + Convert.ToInt32(s));
                 int i = H.NrOfRecordsInTable % 100;
               nrofrecwrite = c.ToString() + i.ToString().PadLeft(2, '0');
             }

@@ -50,11 +50,15 @@ namespace Eltavik.Tests
                 Sql(insert, 1, "12345678", Today, 1);
                 Sql(insert, 2, "123456789", Today, 1);
                 Sql(insert, 2, "555", Today, 0);
+                Sql(insert, 3, "777", Today, 1);
+                Sql(insert, 1, "1234567890123456", Today, 1);
                 new BuildSynelTable(form, "1").Build_Dir2andDir3(Collect);
-                Assert.Equal(new[] { "000000000000555170580310130" + "00000000", "000000012345678311200310130" + "12345678",
-                    "000000123456789170580310130" + "00000000" }, Table("JD002").Skip(10).Take(3));
+                Assert.Equal(new[] { "000000000000555170580310130" + "00000000", "000000000000777010100310130" + "00000777",
+                    "000000012345678311200310130" + "12345678", "000000123456789170580310130" + "00000000" }, Table("JD002").Skip(10));
+                Assert.Equal("004", Table("VLD02")[6]);
                 string[] jd005 = Table("JD005");
-                Assert.Equal(new[] { "000000012345678", "A. Smithson     ", "000000", "000000", "M00205", "000205" }, jd005.Skip(16).Take(6));
+                Assert.Equal(new[] { "000000000000777", new string(' ', 16), "000000", "000000", "P00000", "000000" }, jd005.Skip(16).Take(6));
+                Assert.Equal(new[] { "000000012345678", "A. Smithson     ", "000000", "000000", "M00205", "000205" }, jd005.Skip(22).Take(6));
                 Assert.Equal(new[] { "P99959", "099959" }, jd005.Skip(14).Take(2));
 
                 Sql("update SYNELTERMINALS set TERMTYPE = 1");
@@ -70,14 +74,18 @@ namespace Eltavik.Tests
             {
                 Terminal();
                 Sql("insert into EMP values (1, 'Anna', 'Berg', '1980-05-17', 0)");
-                Sql("execute block (D date = @p0) as declare i int = 0; begin while (i < 3000) do begin "
+                Sql("execute block (D date = @p0) as declare i int = 0; begin while (i < 3900) do begin if (i < 3000) then "
                     + "insert into CARDNUMBERS (EMPNR, CARDNUMBER, FROMDATE, TODATE, CHECKFINGER, ENROLL, TERMINALID) "
-                    + "values (1, 100000 + :i, :D, :D, 0, 1, 9999); i = i + 1; end end", Today);
+                    + "values (1, 100000 + :i, :D, :D, 0, 1, 9999); insert into COSTCENTRE values (:i, :i, 'CC', 1); "
+                    + "insert into PROJECT values (:i, :i, 'PRJ', 1); i = i + 1; end end", Today);
                 new BuildSynelTable(form, "1").Build_Dir2andDir3(Collect);
                 Assert.Equal(new[] { "45023", "N00" }, new[] { Table("VLD02")[2], Table("VLD02")[6] });
                 Assert.Equal(new[] { "99983", "L56" }, new[] { Table("JD002")[2], Table("JD002")[6] });
                 Assert.Equal(2856 + 10, Table("JD002").Length);
                 Assert.Equal(new[] { "99958", "B17" }, new[] { Table("JD005")[2], Table("JD005")[6] });
+                Assert.Equal(new[] { "99993", "V45" }, new[] { Table("VL105")[2], Table("VL105")[6] });
+                Assert.Equal(new[] { 3845 + 10, 3845 + 10 }, new[] { Table("VL105").Length, Table("VL106").Length });
+                Assert.Equal("0000000055" + "CC".PadRight(16), Table("VL105")[10]);
             }
         }
     }
